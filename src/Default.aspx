@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Src="_Default.cs" Inherits="_Default" %>
