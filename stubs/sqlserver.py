@@ -15,6 +15,12 @@ def send(c, r):
         d = r[j:j + 4088]
         c.sendall(struct.pack('>BBHHBB', 4, j + 4088 >= len(r), len(d) + 8, 0, j // 4088 + 1 & 255, 0) + d)
 
+def nvarchar(v):  # a ROW's value: byte length and UTF-16 text, NULL as 0xffff
+    if v is None:
+        return b'\xff\xff'
+    b = u(str(v))
+    return struct.pack('<H', len(b)) + b
+
 def rpc(q, m):
     i = struct.unpack('<I', m[:4])[0] + 6  # ALL_HEADERS, 0xffff, proc id, flags
     p = []
@@ -27,11 +33,9 @@ def rpc(q, m):
     cur = q.execute(p[0][1], {k[1:]: v for k, v in p[2:]})
     r = b'\x81' + struct.pack('<H', len(cur.description)) + b''.join(
         b'\0\0\0\0\1\0\xe7\x40\x1f' + C + bytes([len(d[0])]) + u(d[0]) for d in cur.description)
-    k = 0
-    for row in cur:
-        k += 1
-        r += b'\xd1' + b''.join(b'\xff\xff' if v is None else struct.pack('<H', len(u(str(v)))) + u(str(v)) for v in row)
-    return r + struct.pack('<BHHQ', 0xfd, 16, 0, k)
+    rows = cur.fetchall()
+    r += b''.join(b'\xd1' + b''.join(map(nvarchar, row)) for row in rows)
+    return r + struct.pack('<BHHQ', 0xfd, 16, 0, len(rows))
 
 def serve(c):
     f, q = c.makefile('rb'), sqlite3.connect(db)
