@@ -41,18 +41,18 @@ public class _Default : System.Web.UI.Page, System.Web.SessionState.IRequiresSes
                 conn.Open();
                 System.Data.SqlClient.SqlDataAdapter da = new System.Data.SqlClient.SqlDataAdapter(cmd);
                 da.Fill(dt);
-                System.Web.Script.Serialization.JavaScriptSerializer serializer_lz = new System.Web.Script.Serialization.JavaScriptSerializer();
-                var rows_lz = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>();
-                foreach (System.Data.DataRow dr_lz in dt.Rows)
+                System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+                var rows = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>();
+                foreach (System.Data.DataRow dr in dt.Rows)
                 {
-                    var row_lz = new System.Collections.Generic.Dictionary<string, object>();
-                    foreach (System.Data.DataColumn col_lz in dt.Columns)
+                    var row = new System.Collections.Generic.Dictionary<string, object>();
+                    foreach (System.Data.DataColumn col in dt.Columns)
                     {
-                        row_lz.Add(col_lz.ColumnName, dr_lz[col_lz]);
+                        row.Add(col.ColumnName, dr[col]);
                     }
-                    rows_lz.Add(row_lz);
+                    rows.Add(row);
                 }
-                return serializer_lz.Serialize(rows_lz);
+                return serializer.Serialize(rows);
             }
         }
     }
